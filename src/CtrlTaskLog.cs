@@ -42,6 +42,13 @@ namespace PELDEBEX.Client.Task.LogPanel
         private BarSubItem m_mnuFilter;
         private IContainer components;
 
+        public CtrlTaskLog()
+            : base(ServerProvider.Server.TaskDB, ControlIconList.Task, ModuleName.Task, "Task.Module.Preview")
+        {
+            InitializeComponent();
+            SetCommandButton();
+        }
+
         private IModule Module
         {
             // The panel reuses the primary Task module and creates one only if none exists.

@@ -33,7 +33,7 @@ using PELDEBEX.ServerCluster.Client;
 using PELDEBEX.ServerCluster.Common;
 using PELDEBEX.ServerCluster.Task;
 
-using BaseClientPanels = Library.BasePanels;
+using BaseClientPanels = PELDEBEX.Library.BasePanels;
 #endregion
 
 namespace PELDEBEX.Client.Task.LogPanel
@@ -300,7 +300,7 @@ namespace PELDEBEX.Client.Task.LogPanel
             }
 
             var users = Access.Cache.Shared.UserDB.ReadAll().Select(x => new Tuple<string, Guid>(x.Name, x.Id)).ToArray();
-            using (var form = new frmChooseUsers(users))
+            using (var form = new FrmChooseUser(users))
             {
 
                 // The dialog is prefilled only with the assignees of the first selected task, and
