@@ -96,6 +96,8 @@ namespace DevExpress.XtraTreeList
     /// <summary>Rows under named columns, with sorting and multi-row selection, on a DataGridView.</summary>
     public class TreeList : DataGridView
     {
+        private static readonly Image s_blank = new Bitmap(1, 1);
+
         public TreeList()
         {
             ReadOnly = true;
@@ -139,7 +141,7 @@ namespace DevExpress.XtraTreeList
         protected override void OnCellFormatting(DataGridViewCellFormattingEventArgs e)
         {
             if (e.Value == null && e.DesiredType == typeof(Image))
-                e.Value = new Bitmap(1, 1);
+                e.Value = s_blank;
             base.OnCellFormatting(e);
         }
 

@@ -91,6 +91,7 @@ namespace PELDEBEX.Library.BasePanels
             m_lvwList.ClearArgs();
             foreach (var item in GetLoadWorker().Load())
                 m_lvwList.AddArgs(new NewEventArgs<T>(item, Global.LoginUserId, false));
+            m_lvwList.EndSort();
             UpdateCommands();
         }
 
@@ -99,7 +100,10 @@ namespace PELDEBEX.Library.BasePanels
         {
             var args = (NewEventArgs<T>)e;
             if (m_lvwList.FindArgs(args.UID) == null)
+            {
                 m_lvwList.AddArgs(args);
+                m_lvwList.EndSort();
+            }
             return e;
         }
 

@@ -37,7 +37,7 @@ namespace PELDEBEX.Library.BaseTreeList
 
         private DataGridViewRow RowOf(NewEventArgs<T> args) => Rows.Cast<DataGridViewRow>().First(r => ArgsOf(r) == args);
 
-        /// <summary>Adds a row, shown or hidden by the panel's IsArgsVisible.</summary>
+        /// <summary>Adds a row, shown or hidden by the panel's IsArgsVisible; EndSort puts it in its place.</summary>
         public void AddArgs(NewEventArgs<T> args)
         {
             m_args[args.UID] = args;
@@ -47,18 +47,19 @@ namespace PELDEBEX.Library.BaseTreeList
         }
 
         /// <summary>reload: reads the item again from the panel's db; refresh: shows the item in its row again.</summary>
-        public void UpdateArgs(NewEventArgs<T> args, bool reload, bool refresh)
-        {
-            if (reload)
-                args.Item = m_panel.Db.Read(args.Item.Id);
-            if (refresh)
-                Fill(RowOf(args), args);
-        }
+        public void UpdateArgs(NewEventArgs<T> args, bool reload, bool refresh) => UpdateArgsRange(new[] { args }, reload, refresh);
 
         public void UpdateArgsRange(IEnumerable<NewEventArgs<T>> args, bool reload, bool refresh)
         {
             foreach (var a in args)
-                UpdateArgs(a, reload, refresh);
+            {
+                if (reload)
+                    a.Item = m_panel.Db.Read(a.Item.Id);
+                if (refresh)
+                    Fill(RowOf(a), a);
+            }
+            if (refresh)
+                EndSort();
         }
 
         public void RemoveArgs(IEnumerable<NewEventArgs<T>> args)
@@ -95,7 +96,6 @@ namespace PELDEBEX.Library.BaseTreeList
                 var value = data[column] is DBNull ? null : data[column];
                 row.Cells[column.ColumnName].Value = m_images.TryGetValue(column.ColumnName, out var image) ? image(value) : value;
             }
-            EndSort();
         }
     }
 }
