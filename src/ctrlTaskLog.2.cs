@@ -575,8 +575,8 @@ namespace PELDEBEX.Client.Task.LogPanel
         /// <summary>
         /// Reloads the saved filter on every call, so a live message is judged against the latest
         /// saved choices. The options are checked in a fixed order and the first one that applies
-        /// decides. When AssignedToMe is set, the result depends only on whether the task has any
-        /// assignees, and the later options are never reached.
+        /// decides. When AssignedToMe is set, a task assigned to this user passes, and any other
+        /// task goes on to the later options.
         /// </summary>
         private bool DoesPassFilter(ServerCluster.Task.Task task)
         {
@@ -588,8 +588,8 @@ namespace PELDEBEX.Client.Task.LogPanel
             var users = ServerProvider.Server.TaskDB.GetTaskAssignees(task.Id);
             
             // check assigned to
-            if (opt.AssignedToMe)
-                return users != null && users.Count > 0;
+            if (opt.AssignedToMe && users != null && users.Contains(Global.Global.LoginUserId))
+                return true;
 
             // check created by
             if (opt.CreatedByMe && task.OwnerId == Global.Global.LoginUserId)
