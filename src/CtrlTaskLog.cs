@@ -83,11 +83,11 @@ namespace PELDEBEX.Client.Task.LogPanel
         private BarSubItem MnuFilter { get => m_mnuFilter; set => m_mnuFilter = value; }
 
         /// <summary>
-        /// Despite its name, this is the execute callback for every filter check item. It walks all
-        /// items in the filter menu and copies each checked state into m_filter, so one call picks
-        /// up the whole menu state, not just the item that was clicked.
+        /// The execute callback for every filter check item. It walks all items in the filter menu
+        /// and copies each checked state into m_filter, so one call picks up the whole menu state,
+        /// not just the item that was clicked.
         /// </summary>
-        private void FilterCommand_CanExecute(BarItem e, AccessRight o)
+        private void FilterCommand_Execute(BarItem item, AccessRight right)
         {
             bool filterChanged = false, forceHistory = false;
             foreach (LinkPersistInfo p in MnuFilter.LinksPersistInfo)
@@ -144,10 +144,10 @@ namespace PELDEBEX.Client.Task.LogPanel
             var filterButton = new CommandInfo(LangResCommon.FilterCaption, LangResCommon.FilterDescript, ControlIconList.Filter, true, true, delegate { }, (item, right) => item.Enabled = true);
             var commandInfos = new System.Collections.Generic.List<CommandInfo>();
             // An icon index of -1 means the check items have no image.
-            commandInfos.Add(new CommandInfo(LangResCommon.CreatedByMe, LangResCommon.CreatedByMe, -1, true, false, FilterCommand_CanExecute, (item, right) => item.Enabled = true, m_filter.CreatedByMe));
-            commandInfos.Add(new CommandInfo(LangResCommon.AssignedToMe, LangResCommon.AssignedToMe, -1, true, false, FilterCommand_CanExecute, (item, right) => item.Enabled = true, m_filter.AssignedToMe));
-            commandInfos.Add(new CommandInfo(LangResCommon.SharedWithMe, LangResCommon.SharedWithMe, -1, true, false, FilterCommand_CanExecute, (item, right) => item.Enabled = true, m_filter.SharedWithMe));
-            commandInfos.Add(new CommandInfo(LangResCommon.ShowCompleted, LangResCommon.ShowCompleted, -1, true, false, FilterCommand_CanExecute, (item, right) => item.Enabled = true, m_filter.ShowCompleted));
+            commandInfos.Add(new CommandInfo(LangResCommon.CreatedByMe, LangResCommon.CreatedByMe, -1, true, false, FilterCommand_Execute, (item, right) => item.Enabled = true, m_filter.CreatedByMe));
+            commandInfos.Add(new CommandInfo(LangResCommon.AssignedToMe, LangResCommon.AssignedToMe, -1, true, false, FilterCommand_Execute, (item, right) => item.Enabled = true, m_filter.AssignedToMe));
+            commandInfos.Add(new CommandInfo(LangResCommon.SharedWithMe, LangResCommon.SharedWithMe, -1, true, false, FilterCommand_Execute, (item, right) => item.Enabled = true, m_filter.SharedWithMe));
+            commandInfos.Add(new CommandInfo(LangResCommon.ShowCompleted, LangResCommon.ShowCompleted, -1, true, false, FilterCommand_Execute, (item, right) => item.Enabled = true, m_filter.ShowCompleted));
             MnuFilter = AddCommandCheckItemList(filterButton, commandInfos, true);
 
             // Copy command button
@@ -160,10 +160,10 @@ namespace PELDEBEX.Client.Task.LogPanel
         protected override void Copy()
         {
             var data = new TaskDragItem(m_viewModule, m_lvwList.SelectionArgs.ToArray());
-            var rtn = new DataObject();
-            rtn.SetData(typeof(TaskDragItem), data);
+            var dataObject = new DataObject();
+            dataObject.SetData(typeof(TaskDragItem), data);
             // Passing true keeps the data on the clipboard after the application exits.
-            System.Windows.Forms.Clipboard.SetDataObject(rtn, true);
+            System.Windows.Forms.Clipboard.SetDataObject(dataObject, true);
         }
 
         public override void RegisterHandlers()
@@ -197,20 +197,20 @@ namespace PELDEBEX.Client.Task.LogPanel
             return base.OnItemUpdated(key, sender, args);
         }
 
-        private EventArgs ServerTimeChanged(string e, object o, EventArgs p)
+        private EventArgs ServerTimeChanged(string key, object sender, EventArgs e)
         {
             try
             {
                 // Only this exact event args type is handled. Any other payload, including
                 // subclasses, is ignored.
-                if (p.GetType() != typeof(Framework.Default.EventArgs.ItemUpdatedEventArgs<NewEventArgs<PELDEBEX.ServerCluster.Task.Task>>))
+                if (e.GetType() != typeof(Framework.Default.EventArgs.ItemUpdatedEventArgs<NewEventArgs<PELDEBEX.ServerCluster.Task.Task>>))
                     return null;
-                var e2 = (Framework.Default.EventArgs.ItemUpdatedEventArgs<NewEventArgs<PELDEBEX.ServerCluster.Task.Task>>)p;
+                var updated = (Framework.Default.EventArgs.ItemUpdatedEventArgs<NewEventArgs<PELDEBEX.ServerCluster.Task.Task>>)e;
                 // Tasks not loaded in the list are skipped. Only the loaded rows have their start
                 // and due dates converted to local time and redrawn.
-                for (var i = 0; i < e2.Args.Count; i++)
+                for (var i = 0; i < updated.Args.Count; i++)
                 {
-                    var arg = e2.Args[i];
+                    var arg = updated.Args[i];
                     var foundArg = m_lvwList.FindArgs(arg.UID);
                     if (foundArg == null)
                         continue;
@@ -449,9 +449,9 @@ namespace PELDEBEX.Client.Task.LogPanel
             return treeListColumn.FieldName == "TypeIcon";
         }
 
-        private EventArgs HandleReceivedCreated(string e, object o, EventArgs p)
+        private EventArgs HandleReceivedCreated(string key, object sender, EventArgs e)
         {
-            var args = (Framework.Default.EventArgs.MessageReceivedArgs<PELDEBEX.ServerCluster.Task.Task, TaskMessageType>)p;
+            var args = (Framework.Default.EventArgs.MessageReceivedArgs<PELDEBEX.ServerCluster.Task.Task, TaskMessageType>)e;
             if (!IsItemVisible(args.Item))
                 return null;
             // This calls the base class directly, so the visibility check in the override is not
@@ -491,9 +491,9 @@ namespace PELDEBEX.Client.Task.LogPanel
             return false;
         }
 
-        private EventArgs HandleReceivedUpdated(string e, object o, EventArgs p)
+        private EventArgs HandleReceivedUpdated(string key, object sender, EventArgs e)
         {
-            var args = (Framework.Default.EventArgs.MessageReceivedArgs<PELDEBEX.ServerCluster.Task.Task, TaskMessageType>)p;
+            var args = (Framework.Default.EventArgs.MessageReceivedArgs<PELDEBEX.ServerCluster.Task.Task, TaskMessageType>)e;
             // Updates are passed on without a visibility check, so a row already in the list gets
             // refreshed even if the change now puts it outside the filter.
             base.OnItemUpdated(null, null, new NewEventArgs<PELDEBEX.ServerCluster.Task.Task>(args.Item, Global.Global.LoginUserId, true));
