@@ -463,8 +463,7 @@ namespace PELDEBEX.Client.Task.LogPanel
 
         public override bool IsArgsVisible(NewEventArgs<PELDEBEX.ServerCluster.Task.Task> args)
         {
-            var vis = IsItemVisible(args.Item);
-            return vis;
+            return IsItemVisible(args.Item);
         }
 
         /// <summary>
@@ -477,10 +476,10 @@ namespace PELDEBEX.Client.Task.LogPanel
         {
             // A null assignee list is treated as empty, so the Contains calls below never run on
             // null.
-            var assignees = (t.AssignedTo ?? new System.Collections.Generic.List<Guid>());
+            var assignees = t.AssignedTo ?? new System.Collections.Generic.List<Guid>();
             if (!m_filter.ShowCompleted && t.Status != null && t.Status.IsCompleted)
                 return false;
-            if (m_filter.AssignedToMe && assignees != null && assignees.Contains(Global.Global.LoginUserId))
+            if (m_filter.AssignedToMe && assignees.Contains(Global.Global.LoginUserId))
                 return true;
             if (m_filter.CreatedByMe && t.OwnerId == Global.Global.LoginUserId)
                 return true;

@@ -160,9 +160,8 @@ namespace PELDEBEX.Client.Task.LogPanel
         }
         protected override void Copy()
         {
-            TaskDragItem item;
             var data = new DataObject();
-            item = new TaskDragItem(m_viewModule, m_lvwList.SelectionArgs.ToArray());
+            var item = new TaskDragItem(m_viewModule, m_lvwList.SelectionArgs.ToArray());
 
             data.SetData(typeof(TaskDragItem), item);
             // Passing true keeps the data on the clipboard after the application exits.
@@ -405,7 +404,6 @@ namespace PELDEBEX.Client.Task.LogPanel
         private void OnShowChanged()
         {
             var combo = (RepositoryItemCheckedComboBoxEdit)ShowOptions.Edit;
-            var list = combo.GetCheckedItems();
             var items = combo.GetItems();
             var opt = TaskFilter.InstanceOf();
             // The indexes follow the order of the taskOptions array built in InitControls: 0 is
@@ -468,7 +466,7 @@ namespace PELDEBEX.Client.Task.LogPanel
             return true;
         }
 
-        private object PopulateAssignedTo(ServerCluster.Task.Task task)
+        private string PopulateAssignedTo(ServerCluster.Task.Task task)
         {
             try
             {
@@ -476,8 +474,7 @@ namespace PELDEBEX.Client.Task.LogPanel
                 // Assignee names are sorted alphabetically. Any failure, such as an unknown user
                 // id, blanks the whole cell instead of breaking the row.
                 var users = userids.Select(id => Access.Cache.Shared.UserDB.UserFromUserId(id).Name).OrderBy(name => name);
-                var str = string.Join(", ", users.ToArray());
-                return str;
+                return string.Join(", ", users.ToArray());
             }
             catch
             {
@@ -501,8 +498,7 @@ namespace PELDEBEX.Client.Task.LogPanel
 
                     names.Add(item.Name);
                 }
-                var str = string.Join(", ", names.ToArray());
-                return str;
+                return string.Join(", ", names.ToArray());
             }
             catch
             {

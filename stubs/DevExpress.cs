@@ -69,9 +69,6 @@ namespace DevExpress.XtraEditors.Repository
     {
         public List<CheckedListBoxItem> GetItems() => Items;
         public List<CheckedListBoxItem> Items { get; } = new List<CheckedListBoxItem>();
-
-        /// <summary>The values of the checked items, comma separated.</summary>
-        public object GetCheckedItems() => string.Join(",", Items.Where(i => i.CheckState == CheckState.Checked).Select(i => i.Value));
     }
 }
 
