@@ -154,7 +154,7 @@ namespace PELDEBEX.Client.Task.LogPanel
             AddCommandButton(LangResCommon.CopyCaption, LangResCommon.CopyDescript, ControlIconList.Copy, false, true, Copy, CanExecuteIfSelected);
 
             // Remove command button
-            m_cmdDelete = AddCommandButton(LangResCommon.DeleteTasksCmd2, LangResCommon.DeleteTasksDescript, ControlIconList.Delete, false, false, Remove, CanExecuteIfSelected, AccessRight.Remove);
+            m_cmdDelete = AddCommandButton(LangResCommon.DeleteTasksCaption, LangResCommon.DeleteTasksDescript, ControlIconList.Delete, false, false, Remove, CanExecuteIfSelected, AccessRight.Remove);
         }
 
         protected override void Copy()

@@ -41,7 +41,7 @@ namespace PELDEBEX.Client.Task.LogPanel
     [Module("Task.Module.LogPanel")]
     public class ctrlTaskLog : BaseClientPanels.BaseLogPanel<ServerCluster.Task.Task>
     {
-        private readonly static ILog m_logger = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+        private readonly static ILog s_logger = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
         protected MyFilteredLoadWorker m_loadWorker;
 
         #region --- Constructor ---
@@ -118,7 +118,7 @@ namespace PELDEBEX.Client.Task.LogPanel
             catch (Exception err)
             {
                 // wasnt able to sort
-                m_logger.Error("Error on compare node value", err);
+                s_logger.Error("Error on compare node value", err);
             }
         }
 
@@ -238,7 +238,7 @@ namespace PELDEBEX.Client.Task.LogPanel
             }
             catch (Exception exc)
             {
-                m_logger.Error("Error on item update", exc);
+                s_logger.Error("Error on item update", exc);
             }
 
             return null;

@@ -17,7 +17,7 @@ namespace PELDEBEX.Client.Language
         public const string CreatedByMe = "Task.Button.ShowOptions.Mine", AssignedToMe = "Task.Button.ShowOptions.Assigned";
         public const string SharedWithMe = "Task.Button.ShowOptions.Shared", ShowCompleted = "Task.Button.ShowOptions.Completed";
         public const string CopyCaption = "Common.Menu.Copy", CopyDescript = "Common.Menu.Copy.Hint";
-        public const string DeleteTasksCmd2 = "Common.Menu.Delete", DeleteTasksDescript = "Common.Menu.Delete.Hint";
+        public const string DeleteTasksCaption = "Common.Menu.Delete", DeleteTasksDescript = "Common.Menu.Delete.Hint";
         public const string DeleteItemsPrompt = "Common.DeleteItems.Prompt", DeleteItemsTitle = "Form.Task.Viewer.frmTaskViewer.ConfirmDelete.Caption";
     }
 
