@@ -19,11 +19,7 @@ namespace PELDEBEX.Client.Global
         public static Guid LoginUserId { get; set; }
         public static Form FrmMain { get; set; }
     }
-
-    namespace ChildForms { }
 }
-
-namespace PELDEBEX.Client.ServerUtility { }
 
 namespace PELDEBEX.Client.Language
 {
